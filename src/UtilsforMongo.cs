@@ -114,7 +114,7 @@ namespace GALLANIX.WebHandler.AlertClient
 					{
 						if (_logger == null)
 						{
-							String focus = AppConf.getFocus();
+							String focus = UtilsforMongo.getFocus();
 							LogUtil.Initialize("CvAlerts", focus, true);
 							_logger = LogUtil.getLogger("CvAlerts");
 						}
