@@ -16,6 +16,19 @@ public class DetectedDataTests
 		return new DetectedAlertsInfo { alertStatus = (int)state };
 	}
 
+	/// <summary>
+	/// Adds a NEW and an INDIGEST alert, then, after the time it returns, one alert in the state given.
+	/// </summary>
+	private DateTime AddBothSetsThenOneAfterCut(AlertState after)
+	{
+		data.AddDetectedAlertsInfo(new List<DetectedAlertsInfo> { Alert(), Alert(AlertState.INDIGEST) });
+		Thread.Sleep(20);
+		DateTime cut = DateTime.UtcNow;
+		Thread.Sleep(20);
+		data.AddDetectedAlertsInfo(Alert(after));
+		return cut;
+	}
+
 	[Fact]
 	public void AddGivesConsecutiveIdsAndBothTimes()
 	{
@@ -36,11 +49,7 @@ public class DetectedDataTests
 	{
 		Setup.Alerts(data, clear: true);
 		Assert.Null(data.GetDetectedAlerts(DateTime.UtcNow.AddDays(1), false));
-		data.AddDetectedAlertsInfo(new List<DetectedAlertsInfo> { Alert(), Alert(AlertState.INDIGEST) });
-		Thread.Sleep(20);
-		DateTime cut = DateTime.UtcNow;
-		Thread.Sleep(20);
-		data.AddDetectedAlertsInfo(Alert());
+		DateTime cut = AddBothSetsThenOneAfterCut(AlertState.NEW);
 
 		Assert.Equal(AlertState.NEW, (AlertState)Assert.Single(data.GetDetectedAlerts(cut, false)).alertStatus);
 		Assert.Equal(AlertState.INDIGEST, (AlertState)Assert.Single(data.GetDetectedAlerts(cut, true)).alertStatus);
@@ -65,11 +74,7 @@ public class DetectedDataTests
 	public void RemoveBySetTakesOnlyThatSetBeforeTheTime()
 	{
 		Setup.Alerts(data, clear: true);
-		data.AddDetectedAlertsInfo(new List<DetectedAlertsInfo> { Alert(), Alert(AlertState.INDIGEST) });
-		Thread.Sleep(20);
-		DateTime cut = DateTime.UtcNow;
-		Thread.Sleep(20);
-		data.AddDetectedAlertsInfo(Alert(AlertState.INDIGEST));
+		DateTime cut = AddBothSetsThenOneAfterCut(AlertState.INDIGEST);
 
 		data.RemoveDetectedAlerts(cut, true);
 
