@@ -93,9 +93,8 @@ namespace GALLANIX.WebHandler.AlertClient
 
 			if (null != identifier)
 			{
-				nextUniqueId = identifier.UniqueId + 1;
-				var update = Builders<ModelIdentifier>.Update.Set(m => m.UniqueId, nextUniqueId);
-				ModelIds.UpdateOne(filter, update);
+				var update = Builders<ModelIdentifier>.Update.Inc(m => m.UniqueId, 1);
+				nextUniqueId = ModelIds.FindOneAndUpdate(filter, update, new FindOneAndUpdateOptions<ModelIdentifier> { ReturnDocument = ReturnDocument.After }).UniqueId;
 			}
 			else
 			{

@@ -42,6 +42,12 @@ public class DetectedDataTests
 		Assert.Equal(3, stored.Count);
 		Assert.Equal(new[] { 1, 2 }, stored.Skip(1).Select(a => a._id - stored[0]._id));
 		Assert.All(stored, a => Assert.True(a.createdTime > before && a.updatedTime > before));
+
+		Setup.Alerts(data, clear: true);
+		Thread[] threads = Enumerable.Range(0, 4).Select(_ => new Thread(() => data.AddDetectedAlertsInfo(new List<DetectedAlertsInfo> { Alert(), Alert(), Alert(), Alert(), Alert() }))).ToArray();
+		Array.ForEach(threads, thread => thread.Start());
+		Array.ForEach(threads, thread => thread.Join());
+		Assert.Equal(20, Setup.Alerts(data).Select(a => a._id).Distinct().Count());
 	}
 
 	[Fact]

@@ -175,6 +175,12 @@ public static class MongoServer
 					}
 				}
 				return new BsonDocument { { "n", n }, { "nModified", n }, { "ok", 1 } };
+			case "findAndModify":
+				// $inc on the first match, answered with the document after it, as src asks ("new").
+				BsonDocument found = collection.FirstOrDefault(document => Matches(document, command["query"].AsBsonDocument));
+				foreach (BsonElement field in found == null ? [] : command["update"]["$inc"].AsBsonDocument)
+					found[field.Name] = found[field.Name].ToInt32() + field.Value.ToInt32();
+				return new BsonDocument { { "lastErrorObject", new BsonDocument("n", found == null ? 0 : 1) }, { "value", (BsonValue)found ?? BsonNull.Value }, { "ok", 1 } };
 			case "delete":
 				foreach (BsonDocument delete in Argument("deletes"))
 				{
