@@ -17,9 +17,9 @@ namespace GALLANIX.WebHandler.AlertClient
 		private NotifierLogger logger = new NotifierLogger();
 		private MongoDataAccess dbAccess = null;
 
-		private CvAlertDetectedData(MongoDataAccess dbAcess)
+		private CvAlertDetectedData(MongoDataAccess dbAccess)
 		{
-			this.dbAccess = dbAcess;
+			this.dbAccess = dbAccess;
 			this.logger = new NotifierLogger();
 		}
 
@@ -169,10 +169,10 @@ namespace GALLANIX.WebHandler.AlertClient
 			{
 				FilterDefinition<DetectedAlertsInfo> filter = Builders<DetectedAlertsInfo>.Filter.Where(
 					x => detectedAlertIds.Contains(x._id));
-				UpdateDefinition<DetectedAlertsInfo> updatfilter = Builders<DetectedAlertsInfo>.Update.Set(
+				UpdateDefinition<DetectedAlertsInfo> update = Builders<DetectedAlertsInfo>.Update.Set(
 					x => x.alertStatus, (int)CVGuiMsg.AlertState.INDIGEST);
 				this.dbAccess.DetectedAlerts.UpdateMany
-					(filter, updatfilter);
+					(filter, update);
 			}
 			catch (Exception ex)
 			{

@@ -8,7 +8,7 @@ using CvEntitiesMsg;
 namespace GALLANIX.WebHandler.AlertClient
 {
 	/// <summary>
-	/// CvAlertProcessor - Abstract class which should be first implemented to process alerts and parse the alert data for the component.
+	/// CvAlertInjector - Abstract class which should be first implemented to process alerts and parse the alert data for the component.
 	/// We can have multiple components in CloudConnect and EndPoint agent which we will implement this abstract class and process alerts.
 	/// For now, we have below concrete classes implementing this abstract class. Make sure you add more concrete classes to this file
 	/// and call the factory class to return the concrete class object.
@@ -23,7 +23,7 @@ namespace GALLANIX.WebHandler.AlertClient
 		internal CvAlertDetectedData detectedAlertsData = new CvAlertDetectedData();
 
 		/// <summary>
-		/// ProcessAlert is abstract method which should be implemented by each of the concrete class implementing CvAlertProcessor.
+		/// ProcessAlert is abstract method which should be implemented by each of the concrete class implementing CvAlertInjector.
 		/// There will be once concrete class for each component.
 		/// 1. CvEdgeAlertInjector - will parse and process edge alerts
 		/// </summary>
@@ -31,7 +31,7 @@ namespace GALLANIX.WebHandler.AlertClient
 	}
 
 	/// <summary>
-	/// CvDefaultAlertProcessor - A default implementation of CvAlertProcessor to just log the data
+	/// CvDefaultAlertInjector - A default implementation of CvAlertInjector to just log the data
 	/// </summary>
 	public class CvDefaultAlertInjector : CvAlertInjector
 	{
@@ -43,7 +43,7 @@ namespace GALLANIX.WebHandler.AlertClient
 	}
 
 	/// <summary>
-	/// CvAlertProcessorFactory - A factory class to return respective implementation of CvAlertProcessor.
+	/// CvAlertInjectorFactory - A factory class to return respective implementation of CvAlertInjector.
 	/// Some classes will return null if alert processing is not required there.
 	/// </summary>
 	public class CvAlertInjectorFactory

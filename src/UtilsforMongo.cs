@@ -11,7 +11,7 @@ namespace GALLANIX.WebHandler.AlertClient
 	public class UtilsforMongo : CVWebHandlerBase
 	{
 		public static string instance = "";
-		private static Object obj = new Object();
+		private static Object lockObjForFocus = new Object();
 		private static String connectionString = "";
 		private static Object lockObjForConnInfo = new Object();
 
@@ -24,7 +24,7 @@ namespace GALLANIX.WebHandler.AlertClient
 			if (!string.IsNullOrEmpty(instance))
 				return instance;
 
-			lock (obj)
+			lock (lockObjForFocus)
 			{
 				if (string.IsNullOrEmpty(instance))
 					instance = CVFocusCppSharp.getInstanceFocus();
