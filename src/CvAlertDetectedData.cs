@@ -41,13 +41,12 @@ namespace GALLANIX.WebHandler.AlertClient
 			{
 				// Ids are taken one at a time, so a batch of n alerts uses n consecutive counter
 				// values even if the insert later fails.
-				int id = this.dbAccess.GetNextUniqueId(MongoDataAccess.DetectedAlertsTbl);
-				alert._id = id;
+				alert._id = this.dbAccess.GetNextUniqueId(MongoDataAccess.DetectedAlertsTbl);
 				alert.createdTime = DateTime.UtcNow;
 				alert.updatedTime = DateTime.UtcNow;
 			}
 			if (detectedAlerts.Count() > 0)
-				this.dbAccess.DetectedAlerts.InsertMany(detectedAlerts.AsEnumerable());
+				this.dbAccess.DetectedAlerts.InsertMany(detectedAlerts);
 			return null;
 		}
 
@@ -136,8 +135,7 @@ namespace GALLANIX.WebHandler.AlertClient
 			{
 				logger.LogException(functionName, ex);
 			}
-			long count = 0;
-			return count;
+			return 0;
 		}
 
 		/// <summary>
