@@ -109,8 +109,9 @@ public static class MongoServer
 		string name = command.GetElement(0).Name;
 		try
 		{
+			// A copy taken under the lock, so a reply is not written out while another command changes it.
 			lock (collections)
-				return Execute(name, command, sequences);
+				return Execute(name, command, sequences).DeepClone().AsBsonDocument;
 		}
 		catch (Exception ex)
 		{
